@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Puzzle.Scripts.Utility
+{
+    public class MeshInfo : ScriptableObject
+    {
+
+    }
+}
