@@ -296,7 +296,7 @@ namespace Puzzle.Scripts.Logic
                 yield return new WaitForSeconds(0.1f);
             }
 
-            PuzzleTilesContainer.Instance.Clear();
+            Assets.Puzzle.Scripts.Logic.PuzzleTilesContainer.Instance.Clear();
 
             SceneManager.UnloadSceneAsync(_currentLevelId);
 

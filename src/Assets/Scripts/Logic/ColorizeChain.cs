@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Puzzle.Scripts.Handlers;
 using Puzzle.Scripts.Logic;
 using UnityEngine;
 

@@ -89,7 +89,7 @@ namespace Assets.Puzzle.Scripts.Logic {
             
             _waves = new HashSet<Wave>();
 
-            if (GameState.DebugMode != DebugMode.None) {
+            if (GameState.DebugMode != GameDebugMode.None) {
                 SceneManager.MoveGameObjectToScene(gameObject, SceneManager.GetSceneByName("Dev"));
             }
         }

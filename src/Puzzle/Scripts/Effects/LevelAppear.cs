@@ -16,7 +16,7 @@ namespace Puzzle.Scripts.Effects
 
         private void Awake()
         {
-            if (!GameState.DebugMode)
+            if (GameState.DebugMode == GameDebugMode.None)
             {
                 Level.FieldDisplaced += center => { _ready = true; };
                 Level.LevelLoading += level => { _ready = false; };

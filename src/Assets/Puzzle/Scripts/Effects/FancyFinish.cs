@@ -12,7 +12,7 @@ namespace Puzzle.Scripts.Effects
     {
         private void Awake()
         {
-            if (GameState.DebugMode)
+            if (GameState.DebugMode != GameDebugMode.None)
             {
                 return;
             }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Puzzle.Scripts.Data;
 using Puzzle.Scripts.Logic;
-using Puzzle.Scripts.Logic.LevelManager;
+using static Puzzle.Scripts.Logic.LevelManager;
 using UnityEngine;
 using UnityEngine.UI;
 

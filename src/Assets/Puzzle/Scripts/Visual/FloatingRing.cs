@@ -9,7 +9,7 @@ namespace Puzzle.Scripts.Visual
         [SerializeField] private Transform _shadowTransform;
         [SerializeField] private float _speed;
         [SerializeField] private Vector2 _range;
-        [SerializeField, Range(1, 10)] private float _shadowMultiplier;
+        [SerializeField, @Range(1, 10)] private float _shadowMultiplier;
         private Vector3 _ringOffset;
         private Vector3 _shadowOffset;
 

@@ -29,7 +29,7 @@ namespace Assets.Puzzle.Scripts.Utility.GameAnalytics
 
         private void Awake()
         {
-            if (GameState.DebugMode)
+            if (GameState.DebugMode != GameDebugMode.None)
             {
                 Destroy(gameObject);
                 return;

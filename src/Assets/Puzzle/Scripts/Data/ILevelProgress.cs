@@ -1,0 +1,14 @@
+namespace Puzzle.Scripts.Data
+{
+    /// <summary>
+    /// The progress of a user on a level.
+    /// </summary>
+    public interface ILevelProgress
+    {
+        bool Finished { get; }
+
+        bool BestResult { get; }
+
+        int Souls { get; }
+    }
+}
