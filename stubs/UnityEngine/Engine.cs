@@ -193,11 +193,9 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> Hierarchy(GameObject root, bool includeInactive)
         {
-            if (!includeInactive && !root.activeInHierarchy && root.transform._parent is object)
-                yield break;
             yield return root;
             foreach (var child in root.transform._children.ToList())
-                if (includeInactive || child.gameObject._activeSelf)
+                if (includeInactive || child.gameObject.activeInHierarchy)
                     foreach (var go in Hierarchy(child.gameObject, includeInactive))
                         yield return go;
         }

@@ -161,9 +161,11 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
+    /// <summary>Keeps its particles; each lives one second of game time.</summary>
     public class ParticleSystem : Component
     {
-        private readonly List<Particle> _particles = new List<Particle>();
+        private const float Lifetime = 1f;
+        private readonly List<(Particle particle, float born)> _particles = new List<(Particle, float)>();
         private int _maxParticles = 1000;
         private bool _playing;
 
@@ -207,9 +209,9 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
 
-        public int particleCount => _particles.Count;
+        public int particleCount => Alive().Count;
 
-        public bool IsAlive() => _playing || _particles.Count > 0;
+        public bool IsAlive() => _playing || Alive().Count > 0;
 
         public void Play() => _playing = true;
 
@@ -221,21 +223,33 @@ namespace UnityEngine
 
         public void Emit(EmitParams emitParams, int count)
         {
-            for (var i = 0; i < count && _particles.Count < _maxParticles; i++)
-                _particles.Add(new Particle { position = transform.position, remainingLifetime = 1f, startLifetime = 1f });
+            for (var i = 0; i < count && Alive().Count < _maxParticles; i++)
+                _particles.Add((new Particle { position = transform.position, startLifetime = Lifetime }, Time.time));
         }
 
         public int GetParticles(Particle[] particles)
         {
-            var n = Math.Min(particles.Length, _particles.Count);
-            _particles.CopyTo(0, particles, 0, n);
+            var alive = Alive();
+            var n = Math.Min(particles.Length, alive.Count);
+            for (var i = 0; i < n; i++)
+            {
+                var p = alive[i].particle;
+                p.remainingLifetime = alive[i].born + Lifetime - Time.time;
+                particles[i] = p;
+            }
             return n;
         }
 
         public void SetParticles(Particle[] particles, int size)
         {
             _particles.Clear();
-            _particles.AddRange(particles.Take(size).Where(p => p.remainingLifetime > 0));
+            _particles.AddRange(particles.Take(size).Where(p => p.remainingLifetime > 0).Select(p => (p, Time.time - Lifetime + p.remainingLifetime)));
+        }
+
+        private List<(Particle particle, float born)> Alive()
+        {
+            _particles.RemoveAll(p => Time.time - p.born >= Lifetime);
+            return _particles;
         }
     }
 
