@@ -285,7 +285,7 @@ namespace Host
             Add<Tutorials>(tutorials, "_score0Position", Spot("Score 0"), "_score1Position", Spot("Score 1"), "_cursorDummy", dummy.GetComponent<CursorDummy>(),
                 "_whiteSoulShard", whiteSoulShard, "_lensDirtServiece", lens,
                 "_hintButtonCenter", Spot("Hint Center"), "_tutorialRepeatButtonCenter", Spot("Tutorial Center"), "_hintDummyButton", hintDummy,
-                "_tutorialRepeatButtonButton", tutorialButton.gameObject, "_rawScoreSumPos", Spot("Raw Score Sum"), "_rawScoreMultiplierPos", Spot("Raw Score Multiplier"),
+                "_tutorialRepeatButtonButton", Button("Tutorial Dummy", hudCanvas.transform, "Tutorial", false).gameObject, "_rawScoreSumPos", Spot("Raw Score Sum"), "_rawScoreMultiplierPos", Spot("Raw Score Multiplier"),
                 "_movesPos", new[] { Spot("Moves 0"), Spot("Moves 1") }, "_coulCounterCenter", Spot("Soul Counter"),
                 "_firstSet", groupSpots[0].gameObject, "_secondSets", new[] { groupSpots[1].gameObject, groupSpots[2].gameObject, groupSpots[4].gameObject },
                 "_lastSets", new[] { groupSpots[3].gameObject, groupSpots[5].gameObject, groupSpots[6].gameObject, groupSpots[7].gameObject },
