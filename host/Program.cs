@@ -24,12 +24,7 @@ namespace Host
         private static int Main(string[] args)
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            Engine.RegisterScene("Loader", Scenes.Loader);
-            Engine.RegisterScene("Game", Scenes.Game);
-            Engine.RegisterScene("Activation", Scenes.Activation);
-            foreach (var level in Levels.All)
-                Engine.RegisterScene(level.Name, () => Levels.Build(level));
-
+            RegisterScenes();
             SceneManager.LoadScene(args.Length > 0 ? args[0] : "Loader");
 
             string line;
@@ -51,6 +46,16 @@ namespace Host
             if (!Engine.QuitRequested)
                 Engine.Quit();
             return 0;
+        }
+
+        /// <summary>The scenes of Unity's build settings, in their order.</summary>
+        internal static void RegisterScenes()
+        {
+            Engine.RegisterScene("Loader", Scenes.Loader);
+            Engine.RegisterScene("Game", Scenes.Game);
+            Engine.RegisterScene("Activation", Scenes.Activation);
+            foreach (var level in Levels.All)
+                Engine.RegisterScene(level.Name, () => Levels.Build(level));
         }
 
         private static void Run(float seconds)

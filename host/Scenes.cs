@@ -110,6 +110,7 @@ namespace Host
             var startHint = Go("Start Hint");
             startHint.AddComponent<SpriteRenderer>();
             startHint.AddComponent<StartHint>();
+            Go("Start Hint Marker", startHint.transform).AddComponent<TextMesh>().text = "Start here";
             var energy = Go("Energy Particles");
             energy.AddComponent<ParticleSystem>();
             Add<EnergyParticles>(energy, "Target", area.transform);

@@ -63,16 +63,16 @@ namespace Game.Tests
         [Fact]
         public void KeyStateObserverReportsPressAndReleaseOfItsKey()
         {
-            var observer = new GameObject("Escape").AddComponent<KeyStateObserver>();
-            Set(observer, "_keyCode", KeyCode.Escape);
+            var observer = new GameObject("A").AddComponent<KeyStateObserver>();
+            Set(observer, "_keyCode", KeyCode.A);
             var states = new List<KeyStateObserver.KeyState>();
             System.Action<KeyCode, KeyStateObserver.KeyState> record = (code, state) => states.Add(state);
             KeyStateObserver.KeyStateChange += record;
 
-            Engine.SetKey(KeyCode.Escape, true);
+            Engine.SetKey(KeyCode.A, true);
             Engine.Step(0.1f);
             Engine.Step(0.1f);
-            Engine.SetKey(KeyCode.Escape, false);
+            Engine.SetKey(KeyCode.A, false);
             Engine.Step(0.1f);
             Engine.Step(0.1f);
 
@@ -84,72 +84,41 @@ namespace Game.Tests
         [Fact]
         public void DialoguePlaysFrameByFrameThroughBalloonAndChoices()
         {
-            var camera = new GameObject("Camera");
-            camera.AddComponent<Camera>();
-            var sound = new GameObject("Sound");
-            sound.SetActive(false);
-            var soundManager = sound.AddComponent<SoundManager>();
-            foreach (var field in new[] { "_mainTheme", "_pulseTone", "_soulBreating" })
-                Set(soundManager, field, new GameObject(field).AddComponent<AudioSource>());
-            sound.AddComponent<AudioSource>();
-            sound.SetActive(true);
-            var balloon = new GameObject("Balloon");
-            balloon.AddComponent<Animator>();
-            new GameObject("Speech").AddComponent<Text>().transform.SetParent(balloon.transform);
-            balloon.AddComponent<SpeechBalloon>();
-            var description = new GameObject("Description");
-            description.SetActive(false);
-            description.AddComponent<Animator>();
-            var descriptionText = new GameObject("Text");
-            descriptionText.AddComponent<RectTransform>();
-            descriptionText.AddComponent<RectTransformPresets>();
-            descriptionText.AddComponent<Text>().transform.SetParent(description.transform);
-            Set(description.AddComponent<DescriptionPanel>(), "_panel", descriptionText.GetComponent<RectTransform>());
-            description.SetActive(true);
-            var panel = new GameObject("Choices");
-            panel.SetActive(false);
-            panel.AddComponent<Animator>();
-            var outline = new GameObject("Outline");
-            outline.AddComponent<ChoiceOutline>();
-            var line = new GameObject("Choice");
-            line.AddComponent<Text>();
-            line.AddComponent<EventTrigger>();
-            line.transform.SetParent(panel.transform);
-            var choicePanel = panel.AddComponent<ChoicePanel>();
-            Set(choicePanel, "_outlineAnimator", outline.AddComponent<Animator>());
-            Set(choicePanel, "_textLine", line.GetComponent<Text>());
-            panel.SetActive(true);
-            var system = new GameObject("Dialogues").AddComponent<DialogueSystem>();
+            GameWorld.Idle();
+            var system = DialogueSystem.Instance;
             Assert.True(system.Init(@"{ ""Talk"": {
-                ""0.a.npc"": { ""hello"": ""b"" },
-                ""1.b.player"": { ""yes"": ""c"", ""no"": ""end"" },
-                ""9.c.npc"": { ""bye"": ""end"" } } }"));
+                ""0.a.npc"": { ""mm_quited"": ""b"" },
+                ""1.b.player"": { ""mm_Op_0.2"": ""c"", ""mm_Op_1.0"": ""end"" },
+                ""9.c.npc"": { ""mm_900.00"": ""end"" } } }"));
             var chosen = new List<string>();
             var ended = new List<string>();
             var canceled = new List<string>();
             system.PlayerOptionChoosen += entity => chosen.Add(entity.Id);
             system.DialogEnd += entity => ended.Add(entity.Id);
             system.DialogCanceled += id => canceled.Add(id);
-            string Shown() => balloon.GetComponentInChildren<Text>().text;
+            string Shown() => Object.FindObjectOfType<SpeechBalloon>().GetComponentInChildren<Text>().text;
             GameObject[] Choices() => Engine.AllGameObjects.Where(go => go.name == "Choice(Clone)" && go.activeInHierarchy).ToArray();
 
             // an npc text is shown until its confirmation returns true
             var confirmed = false;
-            system.NpcTextShow += entity => ((DialogueSystem.DialogueText)entity).AddConfirmation(DialogueSystem.DialogueTextState.Show, () => confirmed);
+            System.Action<DialogueSystem.IDialogueEntity> confirm = entity => ((DialogueSystem.DialogueText)entity).AddConfirmation(DialogueSystem.DialogueTextState.Show, () => confirmed);
+            system.NpcTextShow += confirm;
             Assert.True(system.Play("Talk"));
             Engine.Run(5f);
-            Assert.Equal("Talk", system.PlayingDialogueId);
+            Assert.Equal("Farewell.", Shown());
             Assert.Empty(Choices());
             confirmed = true;
             Engine.Run(1f);
-            Assert.Equal(2, Choices().Length);
+            Assert.Equal(new[] { "More", "Back" }, Choices().Select(c => c.GetComponent<Text>().text));
 
             // a click on a choice leads to its node
+            confirmed = false;
             Engine.SendPointerEvent(Choices()[0], EventTriggerType.PointerClick);
-            Engine.Run(1f);
-            Assert.Equal(new[] { "yes" }, chosen);
-            Assert.Equal("", Shown());
-            Engine.Run(5f);
+            Engine.Run(1.5f);
+            Assert.Equal(new[] { "mm_Op_0.2" }, chosen);
+            Assert.Equal("Leaving already?", Shown());
+            confirmed = true;
+            Engine.Run(2f);
             Assert.Equal(new[] { "Talk" }, ended);
             Assert.Null(system.PlayingDialogueId);
 
@@ -160,9 +129,8 @@ namespace Game.Tests
             Assert.Equal(new[] { "Talk" }, canceled);
             Assert.Null(system.PlayingDialogueId);
 
-            foreach (var go in new[] { camera, sound, balloon, description, panel, outline, system.gameObject })
-                Object.Destroy(go);
-            Engine.Step(0);
+            system.NpcTextShow -= confirm;
+            system.LoadFromResources("Text/dialogues");
         }
     }
 }
