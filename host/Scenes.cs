@@ -252,12 +252,13 @@ namespace Host
             languageCanvas.AddComponent<Canvas>();
             var content = Ui("Languages", languageCanvas.transform, false);
             var cancel = Button("Cancel", languageCanvas.transform, "Cancel", false);
-            var languageSelection = Add<LanguageSelection>(languageCanvas, "_background", Background("Language Background", languageCanvas.transform),
+            var languageBackground = Background("Language Background", languageCanvas.transform);
+            var languageSelection = Add<LanguageSelection>(languageCanvas, "_background", languageBackground,
                 "_content", content, "_cancelButton", cancel.gameObject);
             cancel.onClick.AddListener(languageSelection.Cancel);
             foreach (var language in Languages())
                 Button(language, content.transform, language).onClick.AddListener(() => languageSelection.Select(language));
-            Add<LocalisedText>(Label("Language Title", content.transform).gameObject, "_key", "mm_Op_1.3");
+            Add<LocalisedText>(Label("Language Title", languageBackground.transform).gameObject, "_key", "mm_Op_1.3");
 
             // the map
             var mapCanvas = Ui("Map Canvas", null);
