@@ -9,12 +9,16 @@ namespace Game.Tests
     public class StartTests
     {
         /// <summary>Saves a profile as the game does, into the host's data folder: one soul a level, the map tutorial seen.</summary>
-        internal static void SaveProfile(HostProcess host, string playedTutorials, params string[] finishedLevels)
+        internal static void SaveProfile(HostProcess host, string playedTutorials, params string[] finishedLevels) =>
+            SaveProfile(host, playedTutorials, true, finishedLevels);
+
+        internal static void SaveProfile(HostProcess host, string playedTutorials, bool mapTutorialSeen, params string[] finishedLevels)
         {
             var user = User.New(new byte[3]);
             foreach (var level in finishedLevels)
                 user.SetProgressForLevel(level, 100, false, true, true);
-            user.SetFloat("next_tut_id", 9);
+            if (mapTutorialSeen)
+                user.SetFloat("next_tut_id", 9);
             user.SetString("played_tuts", playedTutorials);
             File.WriteAllBytes(Path.Combine(host.DataPath, "user.data"), Cryption.Encrypt(Encoding.Default.GetBytes(user.ToJson())));
         }
