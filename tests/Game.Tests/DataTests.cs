@@ -67,6 +67,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SwitchingUserKeepsEachOwnSaveFileAndNewerExternalDataIsMerged()
+        {
+            var saved = 0;
+            var switched = 0;
+            System.Action<byte[]> onSaved = data => saved++;
+            System.Action onSwitched = () => switched++;
+            UserManager.DataSaved += onSaved;
+            UserManager.UserSwitched += onSwitched;
+
+            UserManager.UseUser("anna", "Anna");
+            UserManager.Reset();
+            UserManager.ActiveUser.SetProgressForLevel("L1", 5, false, true, false);
+            UserManager.SaveData();
+            var annasData = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(StaticData.UserDataFilePath), "anna.data"));
+
+            UserManager.UseUser("ben", "Ben");
+            Assert.NotNull(UserManager.ActiveUser.GetProgressForLevel("L1"));
+            UserManager.Reset();
+            Assert.Equal("ben", UserManager.ActiveUser.Id);
+            Assert.Equal("Ben", UserManager.ActiveUser.Name);
+            Assert.Null(UserManager.ActiveUser.GetProgressForLevel("L1"));
+
+            UserManager.Merge(annasData);
+            Assert.NotNull(UserManager.ActiveUser.GetProgressForLevel("L1"));
+            UserManager.ActiveUser.SetProgressForLevel("L2", 1, false, true, false);
+            UserManager.Merge(annasData);
+            Assert.NotNull(UserManager.ActiveUser.GetProgressForLevel("L2"));
+
+            UserManager.UseUser("anna");
+            Assert.Null(UserManager.ActiveUser.GetProgressForLevel("L2"));
+            Assert.Equal(1, saved);
+            Assert.Equal(3, switched);
+            UserManager.DataSaved -= onSaved;
+            UserManager.UserSwitched -= onSwitched;
+        }
+
+        [Fact]
         public void FractionKeepsItsDenominatorPositiveAndSplitsIntoIntegerAndRemainder()
         {
             var fraction = new Fraction(7, 3);

@@ -1,4 +1,11 @@
+using System.IO;
+using System.Linq;
 using Puzzle.Scripts.Data;
+using Puzzle.Scripts.Logic;
+using Puzzle.Scripts.Menues;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Puzzle.Scripts.Logic.Map;
 using Xunit;
 
@@ -59,6 +66,59 @@ namespace Game.Tests
 
             user.SetProgressForLevel(groups[1].Levels[0], 10, false, true, true);
             Assert.True(undefinedNext.IsUnlocked());
+            UserManager.Reset();
+        }
+    
+
+        [Fact]
+        public void LoadingTheMapWithUpdateRepairsItsLinksAndSavesIt()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "map-" + System.Guid.NewGuid().ToString("N"));
+            var resources = Path.Combine(folder, "Assets/Puzzle/Resources/LevelData");
+            Directory.CreateDirectory(resources);
+            var original = Map.Load();
+            original.Links.RemoveAll(link => link.GroupIdA == "20");
+            original.Links.Add(new Map.GroupLink { GroupIdA = "01", GroupIdB = "gone", LevelA = "01-0", LevelB = "x" });
+            File.WriteAllText(Path.Combine(resources, "map.json"), JsonUtility.ToJson(original));
+            var (dataPath, directory) = (Engine.DataPath, Directory.GetCurrentDirectory());
+            try
+            {
+                Engine.DataPath = Path.Combine(folder, "Assets");
+                Directory.SetCurrentDirectory(folder);
+                Map.Load(true);
+            }
+            finally
+            {
+                Engine.DataPath = dataPath;
+                Directory.SetCurrentDirectory(directory);
+            }
+
+            var repaired = JsonUtility.FromJson<Map.Overview>(File.ReadAllText(Path.Combine(resources, "map.json")));
+            Assert.DoesNotContain(repaired.Links, link => link.GroupIdB == "gone");
+            Assert.Contains(repaired.Links, link => link.GroupIdA == "20" && link.GroupIdB == "1A0" && link.LevelA == "20-0" && link.LevelB == "1A0-0");
+            Assert.Contains(repaired.Links, link => link.GroupIdA == "20" && link.GroupIdB == "1B0");
+            Assert.Equal(Map.Load().Links.Count, repaired.Links.Count);
+        }
+
+        [Fact]
+        public void TheOldLevelListShowsEachLevelsResultAndStartsTheChosenOne()
+        {
+            GameWorld.Idle();
+            UserManager.Reset();
+            UserManager.ActiveUser.SetProgressForLevel("00-0", 3, false, true, true);
+            UserManager.ActiveUser.SetProgressForLevel("00-1", 1, false, true, false);
+            var selection = Engine.AllGameObjects.Select(go => go.GetComponent<LevelSelection>()).First(s => s != null);
+
+            selection.Show();
+
+            var buttons = selection.GetComponentsInChildren<Button>().Where(b => b.name == "Level Button(Clone)").ToArray();
+            Assert.Equal(13, buttons.Length);
+            Assert.Equal(new[] { "1 EXCELLENT", "2", "3", "4" }, buttons.Take(4).Select(b => b.GetComponentInChildren<Text>().text));
+            Assert.Equal(new[] { true, true, true, false }, buttons.Take(4).Select(b => b.interactable));
+            Engine.SendPointerEvent(buttons[2].gameObject, EventTriggerType.PointerClick);
+            Engine.Run(4);
+            Assert.Equal("00-2", LevelManager.Instance.CurrentLevelId);
+            selection.Hide();
             UserManager.Reset();
         }
     }
