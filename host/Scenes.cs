@@ -53,12 +53,12 @@ namespace Host
         {
             var canvas = Go("Activation Canvas");
             canvas.AddComponent<Canvas>();
-            var field = Ui("Key", canvas.transform).AddComponent<InputField>();
+            var field = Ui("Key", canvas.transform, false).AddComponent<InputField>();
             Add<GameplayAnalyticsInitialRoutines>(Go("GameplayAnalyticsInitialRoutines"),
                 "_version", "1.0.0",
                 "_statusText", Label("Status", canvas.transform),
                 "_inputField", field,
-                "_activateButton", Button("Activate", canvas.transform, "Activate"));
+                "_activateButton", Button("Activate", canvas.transform, "Activate", false));
         }
 
         #endregion

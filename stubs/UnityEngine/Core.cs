@@ -318,6 +318,9 @@ namespace UnityEngine
 
         internal bool isDone => _request.IsCompleted;
 
+        /// <summary>A request on this machine answers within a frame, as it would in Unity: the frame waits for it.</summary>
+        internal void Wait() => _request.Wait(TimeSpan.FromSeconds(10));
+
         public string text => _request.Result;
     }
 

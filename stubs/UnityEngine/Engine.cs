@@ -62,6 +62,8 @@ namespace UnityEngine
             RunStarts();
             CallAll("FixedUpdate");
             CallAll("Update");
+            foreach (var co in _coroutines.Where(c => c._www != null && !c._done).ToList())
+                co._www.Wait();
             foreach (var co in _coroutines.ToList())
                 if (!co._done && !co._atEndOfFrame && co._frame != FrameCount && (co._waiting == null || co._waiting()))
                     Advance(co);
@@ -538,6 +540,7 @@ namespace UnityEngine
         private static void Advance(Coroutine co)
         {
             co._waiting = null;
+            co._www = null;
             co._atEndOfFrame = false;
             co._frame = FrameCount;
             while (!co._done)
@@ -581,6 +584,7 @@ namespace UnityEngine
                         co._waiting = () => other._done;
                         return;
                     case WWW www:
+                        co._www = www;
                         co._waiting = () => www.isDone;
                         return;
                     case AsyncOperation operation:

@@ -253,6 +253,7 @@ namespace UnityEngine
         internal Func<bool> _waiting;
         internal bool _atEndOfFrame;
         internal int _frame;
+        internal WWW _www;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {

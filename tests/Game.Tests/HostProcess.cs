@@ -17,6 +17,9 @@ namespace Game.Tests
 
         public string DataPath { get; }
 
+        /// <summary>The HTTP proxy the game's requests go through (a setting of the machine), if any.</summary>
+        public string Proxy { get; set; }
+
         public string Run(string script, string scene = null)
         {
             var host = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../host/bin",
@@ -29,6 +32,8 @@ namespace Game.Tests
                 UseShellExecute = false
             };
             start.Environment["PERSISTENT_DATA_PATH"] = DataPath;
+            if (Proxy != null)
+                start.Environment["http_proxy"] = Proxy;
             using (var process = Process.Start(start))
             {
                 process.ErrorDataReceived += (sender, e) => { };
