@@ -41,7 +41,7 @@ namespace Host
             new LevelData { Name = "1B0-0", Tutorial = 60, Moves = 2, Max = 5, Start = 0, Hint = 0, Tiles = "0 -3 -2 R 1; 1 -1 -2 R 2; 2 0 0 D 1; 3 0 2 D 1; 4 3 -2 D 1", Transitions = "1>4" },
             new LevelData { Name = "1B1-0", Tutorial = 70, Moves = 2, Max = 4, Start = 0, Tiles = "0 -2 -1 Y 1; 1 0 -1 Y 1; 2 2 -1 D 1; 3 2 1 D 1" },
             new LevelData { Name = "20-0", Tutorial = 90, Moves = 1, Max = 3, Start = 0, Tiles = "0 -2 -2 W 1; 1 0 -2 W 1; 2 2 -2 W 1; 3 0 2 I 1" },
-            new LevelData { Name = "20-1", Tutorial = 91, Moves = 2, Max = 6, Start = 0, Tiles = "0 -2 -1 R 1; 1 0 -1 U 1; 2 2 -1 Y 1; 3 -2 1 D 1; 4 2 1 R 2" },
+            new LevelData { Name = "20-1", Tutorial = 91, Moves = 2, Max = 5, Start = 0, Tiles = "0 -2 -1 R 1; 1 0 -1 U 1; 2 2 -1 R 1; 3 0 1 D 2" },
             new LevelData { Name = "21-0", Tutorial = 100, Moves = 1, Max = 3, Start = 0, Tiles = "0 -2 0 R 1; 1 0 0 R 1; 2 2 0 R 1" }
         };
 

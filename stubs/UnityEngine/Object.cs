@@ -126,7 +126,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
@@ -206,8 +206,6 @@ namespace UnityEngine
             position = worldPosition;
             rotation = worldRotation;
         }
-
-        public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
     }
 
     public class Behaviour : Component

@@ -110,8 +110,7 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current => FindObjectOfType<EventSystem>();
 
-        /// <summary>Not Unity API: the object selected last.</summary>
-        public GameObject Selected { get; private set; }
+        internal GameObject Selected { get; private set; }
 
         public void SetSelectedGameObject(GameObject selected) => Selected = selected;
     }

@@ -22,7 +22,7 @@ namespace Game.Tests
             var host = new HostProcess();
             StartTests.SaveProfile(host, ".40", "00-0", "00-1", "00-2");
 
-            var output = host.Run("wait 20; click Play; wait 6; click Group 20; wait 2; click Group 1A0; wait 4; click Level 1A0-0; wait 8");
+            var output = host.Run("wait 20; click Play; wait 6; click Group 20; wait 2; click Group 1A0; wait 4; click Level 1A0-0; wait 8; key Escape; wait 0.2; keyup Escape; wait 6");
 
             foreach (var locked in new[] { "1A1: 4", "1B1: 5", "20: 6", "21: 10" })
                 Assert.Contains("Required Souls " + locked, output);
@@ -31,6 +31,7 @@ namespace Game.Tests
             Assert.Contains("Souls: 3", output);
             Assert.Contains("Moves: 1 / 1", output);
             Assert.Contains("Required Score 0: 3", output);
+            Assert.Contains("Souls: 3", output.Substring(output.IndexOf("Required Score 0: 3")));
         }
 
         [Fact]
