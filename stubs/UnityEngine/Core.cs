@@ -123,9 +123,8 @@ namespace UnityEngine
         {
             var text = message?.ToString() ?? "Null";
             stackTrace = stackTrace ?? new System.Diagnostics.StackTrace(2, false).ToString();
-            if (!unityLogger.logEnabled || (type != LogType.Exception && type > unityLogger.filterLogType))
-                return;
-            Console.Error.WriteLine(type + ": " + text + (type == LogType.Log || type == LogType.Warning ? "" : Environment.NewLine + stackTrace));
+            if (unityLogger.logEnabled && (type == LogType.Exception || type <= unityLogger.filterLogType))
+                Console.Error.WriteLine(type + ": " + text + (type == LogType.Log || type == LogType.Warning ? "" : Environment.NewLine + stackTrace));
             Application.RaiseLog(text, stackTrace, type);
         }
     }

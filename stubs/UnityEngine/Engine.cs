@@ -106,6 +106,9 @@ namespace UnityEngine
                 Call(b, "OnApplicationQuit");
         }
 
+        /// <summary>The device runs low on memory, as Unity reports it to Application.lowMemory.</summary>
+        public static void LowMemory() => Application.RaiseLowMemory();
+
         public static void SetMousePosition(float x, float y) => Input._mousePosition = new Vector3(x, y, 0);
 
         public static void SetMouseButton(int button, bool down) => Input._buttons[button] = down;
@@ -504,12 +507,6 @@ namespace UnityEngine
         {
             foreach (var c in go._components.ToList())
                 Call(c, name);
-        }
-
-        internal static void Broadcast(string name, object argument)
-        {
-            foreach (var b in _behaviours.ToList())
-                Call(b, name, argument);
         }
 
         #endregion

@@ -13,7 +13,7 @@ namespace Game.Tests
     public class StartupTests
     {
         [Fact]
-        public void WarningsAndErrorsGoToTheLogFileWithTheirStackTrace()
+        public void WarningsErrorsAndLowMemoryGoToTheLogFile()
         {
             Assert.NotNull(LogHandler.Instance);
             Debug.unityLogger.logEnabled = true;
@@ -22,13 +22,15 @@ namespace Game.Tests
             Debug.Log("a plain message");
             Debug.LogWarning("a warning");
             Debug.LogError("an error");
+            Engine.LowMemory();
 
             using (var reader = new StreamReader(new FileStream(StaticData.LogsFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 var log = reader.ReadToEnd();
                 Assert.Contains("a warning", log);
                 Assert.Contains("an error", log);
-                Assert.Contains(nameof(WarningsAndErrorsGoToTheLogFileWithTheirStackTrace), log);
+                Assert.Contains("Low memory!", log);
+                Assert.Contains(nameof(WarningsErrorsAndLowMemoryGoToTheLogFile), log);
                 Assert.DoesNotContain("a plain message", log);
             }
         }
