@@ -26,6 +26,8 @@ namespace Host
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             RegisterScenes();
             SceneManager.LoadScene(args.Length > 0 ? args[0] : "Loader");
+            Engine.Step(FrameTime);
+            Engine.Focus(true);
 
             string line;
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)

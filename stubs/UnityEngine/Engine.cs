@@ -106,6 +106,16 @@ namespace UnityEngine
                 Call(b, "OnApplicationQuit");
         }
 
+        /// <summary>The application gains or loses the focus (and pauses while it has none), as Unity tells every script.</summary>
+        public static void Focus(bool hasFocus)
+        {
+            foreach (var b in _behaviours.ToList())
+            {
+                Call(b, "OnApplicationFocus", hasFocus);
+                Call(b, "OnApplicationPause", !hasFocus);
+            }
+        }
+
         /// <summary>The device runs low on memory, as Unity reports it to Application.lowMemory.</summary>
         public static void LowMemory() => Application.RaiseLowMemory();
 
