@@ -49,18 +49,18 @@ namespace Game.Tests
         public void SavedProfileIsEncryptedAndLoadsBackWithItsProgress()
         {
             UserManager.UseUser("saved", "Saved");
-            UserManager.ActiveUser.SetProgressForLevel("L1", 9, true, true, true);
+            UserManager.ActiveUser.SetProgressForLevel("SavedLevel", 9, true, true, true);
             UserManager.SaveData();
 
             var file = Path.Combine(Path.GetDirectoryName(StaticData.UserDataFilePath), "saved.data");
             var raw = File.ReadAllBytes(file);
-            Assert.DoesNotContain("L1", Encoding.Default.GetString(raw));
+            Assert.DoesNotContain("SavedLevel", Encoding.Default.GetString(raw));
 
             UserManager.Reset();
-            Assert.Null(UserManager.ActiveUser.GetProgressForLevel("L1"));
+            Assert.Null(UserManager.ActiveUser.GetProgressForLevel("SavedLevel"));
 
             UserManager.UseUser("saved");
-            var loaded = UserManager.ActiveUser.GetProgressForLevel("L1");
+            var loaded = UserManager.ActiveUser.GetProgressForLevel("SavedLevel");
             Assert.NotNull(loaded);
             Assert.True(loaded.BestResult);
             Assert.Equal(2, loaded.Souls);
