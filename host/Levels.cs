@@ -74,7 +74,7 @@ namespace Host
             foreach (var entry in data.Transitions.Split(';', StringSplitOptions.RemoveEmptyEntries))
             {
                 var parts = entry.Split('>');
-                var item = Instances(transition, new[] { new object[] { int.Parse(parts[0]) } })[0];
+                var item = Activator.CreateInstance(transition, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, new object[] { int.Parse(parts[0]) }, null);
                 Set(item, "Targets", parts[1].Split(',').Select(int.Parse).ToList());
                 list.Add(item);
             }

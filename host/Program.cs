@@ -60,14 +60,7 @@ namespace Host
                 Engine.RegisterScene(level.Name, () => Levels.Build(level));
         }
 
-        private static void Run(float seconds)
-        {
-            for (var t = 0f; t < seconds - 1e-4f && !Engine.QuitRequested; t += FrameTime)
-            {
-                Engine.Step(FrameTime);
-                Print(false);
-            }
-        }
+        private static void Run(float seconds) => Engine.Run(seconds, FrameTime, () => Print(false));
 
         #region Input
 

@@ -183,28 +183,24 @@ namespace Host
             var progress = Ui("Progress", inGameHud.transform);
             ProgressTargetSoul TargetSoul(string name)
             {
-                var go = Ui(name, progress.transform, false);
-                go.AddComponent<Image>();
+                var go = Image(name, progress.transform, false).gameObject;
                 return Add<ProgressTargetSoul>(go, "_targetPosition", go.transform);
             }
-            Image Bar(string name) => Ui(name, progress.transform).AddComponent<Image>();
-            var mathProgress = Add<MathProgressDisplay>(progress, "_progressbar", Bar("Progress Bar"), "_rawScore", Label("Raw Score", progress.transform),
+            Image Bar(string name) => Image(name, progress.transform);
+            Add<MathProgressDisplay>(progress, "_progressbar", Bar("Progress Bar"), "_rawScore", Label("Raw Score", progress.transform),
                 "_computedScore", Label("Score", progress.transform), "_progressbarPart0", Bar("Progress Bar 0"), "_requiredScore0", Label("Required Score 0", progress.transform),
                 "_progressTargetSoul0", TargetSoul("Target Soul 0"), "_progressbarPart1", Bar("Progress Bar 1"), "_requiredScore1", Label("Required Score 1", progress.transform),
                 "_progressTargetSoul1", TargetSoul("Target Soul 1"));
-            var dot = Ui("Multiplier Dot", progress.transform);
-            dot.AddComponent<Image>();
-            dot.AddComponent<MultiplierDotBehaviour>();
+            Image("Multiplier Dot", progress.transform).gameObject.AddComponent<MultiplierDotBehaviour>();
             var lastSparcle = Go("Last Energy Sparcle").AddComponent<ParticleSystem>();
             Add<ScoreManager>(Go("Score Manager"), "_lastEnergySparcle", lastSparcle, "_progressDisplayGameObject", progress);
             var skipMarker = Label("Skip Tutorial", inGameHud.transform, "Right click to skip", false).gameObject;
 
             // the cursor's model
             var cursorModel = Ui("Cursor Model", hudCanvas.transform);
-            Image Part(string name) => Ui(name, cursorModel.transform).AddComponent<Image>();
+            Image Part(string name) => Image(name, cursorModel.transform);
             ParticleSystem Particles(string name) => Go(name, cursorModel.transform).AddComponent<ParticleSystem>();
-            var mousePointer = Ui("Mouse Pointer", cursorModel.transform);
-            mousePointer.AddComponent<Image>();
+            var mousePointer = Image("Mouse Pointer", cursorModel.transform).gameObject;
             Add<CursorModel>(cursorModel, "_fractionImage", Part("Fraction"), "_movementDirectionImage", Part("Movement Direction"),
                 "_numberOfChnagesText", Label("Number Of Changes", cursorModel.transform), "_selectionProgressImage", Part("Selection Progress"),
                 "_mouseCursor", Ui("Mouse Cursor", cursorModel.transform), "_mousePointer", mousePointer, "_fullView", Ui("Full View", cursorModel.transform),
@@ -213,9 +209,7 @@ namespace Host
             // dialogues
             var dialogCanvas = Ui("Dialog Canvas", null);
             dialogCanvas.AddComponent<Canvas>().worldCamera = mainCamera;
-            var menueCursor = Ui("Menue Cursor", dialogCanvas.transform);
-            menueCursor.AddComponent<Image>();
-            menueCursor.AddComponent<MenueCursor>();
+            Image("Menue Cursor", dialogCanvas.transform).gameObject.AddComponent<MenueCursor>();
             var balloon = Ui("Speech Balloon", dialogCanvas.transform);
             Animator(balloon);
             Label("Speech", balloon.transform);
@@ -242,9 +236,8 @@ namespace Host
             // credits and language selection
             var creditsCanvas = Ui("Credits Canvas", null);
             creditsCanvas.AddComponent<Canvas>();
-            Image Background(string name, Transform parent) => Ui(name, parent, false).AddComponent<Image>();
             Text[] Section(params string[] texts) => texts.Select(t => Label("Credits", creditsCanvas.transform, t, false)).ToArray();
-            Add<Credits>(creditsCanvas, "_background", Background("Credits Background", creditsCanvas.transform), "_textColor", Color.white,
+            Add<Credits>(creditsCanvas, "_background", Image("Credits Background", creditsCanvas.transform, false), "_textColor", Color.white,
                 "_gameByText", Section("A game by the developers of Program"), "_translatorsText", Section("Translations by the developers of Program"),
                 "_specialThanksText", Section("Special thanks to every tester"), "_additionalThanksText", Section("Thanks to our families"),
                 "_playerThanksText", Section("Thank you for playing"), "_versionText", Label("Credits Version", creditsCanvas.transform, "", false));
@@ -252,7 +245,7 @@ namespace Host
             languageCanvas.AddComponent<Canvas>();
             var content = Ui("Languages", languageCanvas.transform, false);
             var cancel = Button("Cancel", languageCanvas.transform, "Cancel", false);
-            var languageBackground = Background("Language Background", languageCanvas.transform);
+            var languageBackground = Image("Language Background", languageCanvas.transform, false);
             var languageSelection = Add<LanguageSelection>(languageCanvas, "_background", languageBackground,
                 "_content", content, "_cancelButton", cancel.gameObject);
             cancel.onClick.AddListener(languageSelection.Cancel);
@@ -266,7 +259,7 @@ namespace Host
             var mapHud = Ui("Map HUD", mapCanvas.transform, false);
             var leaveButton = Button("Leave", Ui("Leave Panel", mapHud.transform).transform, "Back");
             Add<MapHeadUpDisplay>(mapHud, "_leaveTheMapButton", leaveButton, "_numberOfSoulsText", Label("Souls", mapHud.transform));
-            var map = BuildMap(mapCanvas.transform, phaseBlend, mightyEye, out var groupSpots);
+            BuildMap(mapCanvas.transform, phaseBlend, mightyEye, out var groupSpots);
 
             // tutorials
             var tutorials = Go("Tutorials");
@@ -275,13 +268,12 @@ namespace Host
             Animator(dummy, ("Show", null, 0.1f, "ResetNumberOfChanges"), ("ShowWithSmallProgress", null, 0.1f, "ResetNumberOfChanges"),
                 ("ProgressBriefing", null, 1f, "ProgressBriefingIsDone"), ("ChargeBriefing", null, 0.5f, "IncreaseNumberOfChanges"), ("ChargeBriefing", null, 1f, "ChargeBriefingIsDone"));
             Add<CursorDummy>(dummy, "_numberOfChangesText", Label("Dummy Changes", dummy.transform));
-            var soul = Ui("Soul", hudCanvas.transform, false);
-            soul.AddComponent<Image>();
+            var soul = Image("Soul", hudCanvas.transform, false).gameObject;
             Add<SoulLight>(soul, "_speed", 1f, "_minAlpha", 0.5f, "_maxAlpha", 1f, "_alphaSwitchSpeed", 1f);
             var soulRise = Go("Soul Rise", null, false);
             Add<SoulRise>(soulRise, "_soul", soul);
             Animator(soulRise);
-            var whiteSoulShard = Ui("White Soul Shard", hudCanvas.transform, false).AddComponent<Image>();
+            var whiteSoulShard = Image("White Soul Shard", hudCanvas.transform, false);
             var hintDummy = Button("Hint Dummy", hudCanvas.transform, "Hint", false).gameObject;
             var nextLevelMarker = Ui("Next Level Marker", mapCanvas.transform, false);
             Add<Tutorials>(tutorials, "_score0Position", Spot("Score 0"), "_score1Position", Spot("Score 1"), "_cursorDummy", dummy.GetComponent<CursorDummy>(),
@@ -343,7 +335,7 @@ namespace Host
                 {
                     var level = Button("Level " + group.Levels[j], levels.transform);
                     level.transform.localPosition = new Vector3(300 + 250 * j, 800, 0);
-                    Image Soul(string name) => Ui(name, level.transform, false).AddComponent<Image>();
+                    Image Soul(string name) => Image(name, level.transform, false);
                     Add<LevelSpotButton>(level.gameObject, "_souls", new[] { Soul("Soul 0"), Soul("Soul 1") }, "_soulSparcles", new[] { Soul("Sparcle 0"), Soul("Sparcle 1") },
                         "CategoryIdx", i, "LevelIdx", j, "LevelName", group.Levels[j], "MaxNumberOfSouls", 2);
                 }
@@ -352,7 +344,7 @@ namespace Host
             Add<CathegorySpotButton>(cathegory.gameObject, "Idx", 0, "CathegoryName", overview.Cathegories.FirstOrDefault());
             var model = Ui("Map Model", go.transform);
             Animator(model, ("Show", null, 0.5f, "AppearAnimationFinished"), ("Hide", null, 0.5f, "HideAnimationFinished"));
-            Image Line(string name) => Ui(name, model.transform).AddComponent<Image>();
+            Image Line(string name) => Image(name, model.transform);
             Add<MapModel>(model, "_00_to_01", Line("00-01"), "_00_to_1A0", Line("00-1A0"), "_00_to_1B0", Line("00-1B0"), "_1A0_to_1A1", Line("1A0-1A1"),
                 "_1B0_to_1B1", Line("1B0-1B1"), "_1A0_to_20", Line("1A0-20"), "_1B0_to_20", Line("1B0-20"), "_01_to_21", Line("01-21"),
                 "_20_to_21", Line("20-21"), "_1A1_to_21", Line("1A1-21"), "_1B1_to_21", Line("1B1-21"));

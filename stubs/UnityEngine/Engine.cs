@@ -16,7 +16,6 @@ namespace UnityEngine
         internal sealed class SceneData
         {
             public string Name;
-            public int BuildIndex = -1;
             public Action Builder;
             public bool Loaded;
         }
@@ -49,7 +48,7 @@ namespace UnityEngine
 
         /// <summary>Registers a scene as Unity's build settings do: its build index is the order of registration.</summary>
         public static void RegisterScene(string name, Action builder) =>
-            _scenes.Add(new SceneData { Name = name, BuildIndex = _scenes.Count, Builder = builder });
+            _scenes.Add(new SceneData { Name = name, Builder = builder });
 
         /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds, in Unity's order.</summary>
         public static void Step(float deltaTime)
@@ -88,11 +87,14 @@ namespace UnityEngine
             loads.ForEach(load => load());
         }
 
-        /// <summary>Runs frames of <paramref name="deltaTime"/> for <paramref name="seconds"/> of real time.</summary>
-        public static void Run(float seconds, float deltaTime = 1f / 30f)
+        /// <summary>Runs frames of <paramref name="deltaTime"/> for <paramref name="seconds"/> of game time, calling <paramref name="afterFrame"/> after each.</summary>
+        public static void Run(float seconds, float deltaTime = 1f / 30f, Action afterFrame = null)
         {
             for (var t = 0f; t < seconds - 1e-4f && !QuitRequested; t += deltaTime)
+            {
                 Step(deltaTime);
+                afterFrame?.Invoke();
+            }
         }
 
         /// <summary>Calls <paramref name="action"/> after <paramref name="seconds"/> of game time.</summary>
@@ -215,6 +217,8 @@ namespace UnityEngine
                         yield return go;
         }
 
+        internal static IEnumerable<T> InChildren<T>(GameObject root) => Hierarchy(root, false).SelectMany(go => go._components).OfType<T>();
+
         internal static void SetScene(GameObject root, SceneData scene)
         {
             foreach (var go in Hierarchy(root, true))
@@ -261,13 +265,18 @@ namespace UnityEngine
 
         private static void Deactivate(Component c)
         {
-            if (c is Behaviour b && b._onEnabled)
-            {
-                b._onEnabled = false;
-                Call(b, "OnDisable");
-            }
+            if (c is Behaviour b)
+                Disable(b);
             if (c is MonoBehaviour mb)
                 StopCoroutines(mb);
+        }
+
+        private static void Disable(Behaviour b)
+        {
+            if (!b._onEnabled)
+                return;
+            b._onEnabled = false;
+            Call(b, "OnDisable");
         }
 
         internal static void EnabledChanged(Behaviour b, bool wasLive)
@@ -276,22 +285,18 @@ namespace UnityEngine
                 return;
             if (IsLive(b))
                 Activate(b);
-            else if (wasLive && b._onEnabled)
-            {
-                b._onEnabled = false;
-                Call(b, "OnDisable");
-            }
+            else if (wasLive)
+                Disable(b);
         }
 
         /// <summary>Runs <paramref name="create"/> with Awake/OnEnable held back, then wakes what it made, as a scene load or Instantiate does.</summary>
-        private static T Deferred<T>(Func<T> create)
+        private static void Deferred(Action create)
         {
             var outer = _deferred;
             var made = _deferred = new List<GameObject>();
-            T result;
             try
             {
-                result = create();
+                create();
             }
             finally
             {
@@ -303,7 +308,6 @@ namespace UnityEngine
                 foreach (var go in made.Where(g => g.activeInHierarchy && !g._destroyed))
                     foreach (var c in go._components.ToList())
                         Activate(c);
-            return result;
         }
 
         internal static void Destroy(Object obj)
@@ -384,14 +388,12 @@ namespace UnityEngine
                 return copy;
             }
             var map = new Dictionary<object, object>();
-            var root = Deferred(() =>
+            Deferred(() =>
             {
-                var clone = CloneHierarchy(source, null, map);
-                clone.name = source.name + "(Clone)";
+                CloneHierarchy(source, null, map).name = source.name + "(Clone)";
                 foreach (var pair in map.ToList())
                     if (pair.Key is Component from)
                         CopyFields(from, pair.Value, from.GetType(), map, from.GetType().Assembly == typeof(Object).Assembly);
-                return clone;
             });
             return (Object)map[original];
         }
@@ -621,8 +623,7 @@ namespace UnityEngine
             {
                 if (mode == LoadSceneMode.Single)
                 {
-                    foreach (var go in _gameObjects.Where(g => g._scene != _dontDestroyScene && g.transform._parent is null).ToList())
-                        DestroyNow(go);
+                    DestroyRoots(s => s != _dontDestroyScene);
                     _scenes.ForEach(s => s.Loaded = false);
                 }
                 scene.Loaded = true;
@@ -631,7 +632,7 @@ namespace UnityEngine
                 _buildingScene = scene;
                 try
                 {
-                    Deferred(() => { scene.Builder(); return 0; });
+                    Deferred(scene.Builder);
                 }
                 finally
                 {
@@ -651,12 +652,17 @@ namespace UnityEngine
             var operation = new AsyncOperation();
             _pendingLoads.Add(() =>
             {
-                foreach (var go in _gameObjects.Where(g => g._scene == scene && g.transform._parent is null).ToList())
-                    DestroyNow(go);
+                DestroyRoots(s => s == scene);
                 scene.Loaded = false;
                 operation._done = true;
             });
             return operation;
+        }
+
+        private static void DestroyRoots(Func<SceneData, bool> ofScene)
+        {
+            foreach (var go in _gameObjects.Where(g => ofScene(g._scene) && g.transform._parent is null).ToList())
+                DestroyNow(go);
         }
 
         internal static void MoveToScene(GameObject go, SceneData scene)

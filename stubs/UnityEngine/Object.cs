@@ -92,7 +92,7 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>() => Engine.Hierarchy(this, false).SelectMany(go => go._components).OfType<T>().FirstOrDefault();
+        public T GetComponentInChildren<T>() => Engine.InChildren<T>(this).FirstOrDefault();
 
         public void SendMessage(string methodName) => Engine.SendMessage(this, methodName);
     }
@@ -112,7 +112,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
 
-        public T[] GetComponentsInChildren<T>() => Engine.Hierarchy(_gameObject, false).SelectMany(go => go._components).OfType<T>().ToArray();
+        public T[] GetComponentsInChildren<T>() => Engine.InChildren<T>(_gameObject).ToArray();
 
         public T GetComponentInParent<T>()
         {
@@ -130,26 +130,22 @@ namespace UnityEngine
     {
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
-        private Vector3 _localPosition;
-        private Quaternion _localRotation = Quaternion.identity;
-        private Vector3 _localScale = Vector3.one;
+        public Vector3 localPosition { get; set; }
 
-        public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
-
-        public Vector3 localScale { get => _localScale; set => _localScale = value; }
+        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 position
         {
-            get => _parent is null ? _localPosition : _parent.TransformPoint(_localPosition);
-            set => _localPosition = _parent is null ? value : _parent.InverseTransformPoint(value);
+            get => _parent is null ? localPosition : _parent.TransformPoint(localPosition);
+            set => localPosition = _parent is null ? value : _parent.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
         {
-            get => _parent is null ? _localRotation : _parent.rotation * _localRotation;
-            set => _localRotation = _parent is null ? value : _parent.rotation.Inverse() * value;
+            get => _parent is null ? localRotation : _parent.rotation * localRotation;
+            set => localRotation = _parent is null ? value : _parent.rotation.Inverse() * value;
         }
 
         public Vector3 forward
@@ -172,14 +168,14 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            var s = new Vector3(p.x * _localScale.x, p.y * _localScale.y, p.z * _localScale.z);
+            var s = new Vector3(p.x * localScale.x, p.y * localScale.y, p.z * localScale.z);
             return position + rotation * s;
         }
 
         internal Vector3 InverseTransformPoint(Vector3 p)
         {
             var l = rotation.Inverse() * (p - position);
-            return new Vector3(l.x / _localScale.x, l.y / _localScale.y, l.z / _localScale.z);
+            return new Vector3(l.x / localScale.x, l.y / localScale.y, l.z / localScale.z);
         }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)

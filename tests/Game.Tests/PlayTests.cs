@@ -25,6 +25,14 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A host whose profile has group 00 and level 01-0 finished and the tutorial of 01-1 seen.</summary>
+        private static HostProcess AfterTheFirstLevelOfGroup01()
+        {
+            var host = new HostProcess();
+            StartTests.SaveProfile(host, ".32", "00-0", "00-1", "00-2", "01-0");
+            return host;
+        }
+
         /// <summary>The profile the host saved, loaded back through the game's own UserManager.</summary>
         private static ILevelProgress SavedProgress(HostProcess host, string level)
         {
@@ -37,8 +45,7 @@ namespace Game.Tests
         [Fact]
         public void ABestResultScoresSavesTwoSoulsAndLoadsTheNextLevel()
         {
-            var host = new HostProcess();
-            StartTests.SaveProfile(host, ".32", "00-0", "00-1", "00-2", "01-0");
+            var host = AfterTheFirstLevelOfGroup01();
 
             var output = host.Run(ToLevel011 + "; point -1.9 -0.9; wait 1; down 0; wait 0.2; up 0; wait 1; point -0.2 -0.9; wait 1.5; point 1.8 -0.9; wait 1.5; point 1.9 0.8; wait 1.5; down 0; wait 0.2; up 0; wait 15");
 
@@ -56,8 +63,7 @@ namespace Game.Tests
         [Fact]
         public void RunningOutOfMovesFailsAndReloadsTheLevelTheMinimumScoreCompletesIt()
         {
-            var host = new HostProcess();
-            StartTests.SaveProfile(host, ".32", "00-0", "00-1", "00-2", "01-0");
+            var host = AfterTheFirstLevelOfGroup01();
 
             var failed = host.Run(ToLevel011 + "; point -1.9 -0.9; wait 1; " + Click + "; wait 1; " + Click + "; wait 4; point -0.1 -0.9; wait 1; " + Click + "; wait 1; " + Click + "; wait 15");
 
@@ -79,8 +85,7 @@ namespace Game.Tests
         [Fact]
         public void TheRightButtonCancelsTheChainOrTakesBackTheLastMove()
         {
-            var host = new HostProcess();
-            StartTests.SaveProfile(host, ".32", "00-0", "00-1", "00-2", "01-0");
+            var host = AfterTheFirstLevelOfGroup01();
 
             var output = host.Run(ToLevel011 + "; point -1.9 -0.9; wait 1; " + Click + "; wait 1; point -0.2 -0.9; wait 1.5; down 1; wait 0.2; up 1; wait 1"
                 + "; point -1.9 -0.9; wait 1; " + Click + "; wait 1; point -0.2 -0.9; wait 1.5; " + Click + "; wait 4; down 1; wait 0.2; up 1; wait 2");
@@ -92,8 +97,7 @@ namespace Game.Tests
         [Fact]
         public void TheHintButtonShowsWhereToStart()
         {
-            var host = new HostProcess();
-            StartTests.SaveProfile(host, ".32", "00-0", "00-1", "00-2", "01-0");
+            var host = AfterTheFirstLevelOfGroup01();
 
             var output = host.Run(ToLevel011 + "; wait 2; click Hint Button; wait 1");
 

@@ -18,9 +18,6 @@ namespace Game.Tests
     /// </summary>
     public class RuntimeTests
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-
         [Fact]
         public void PoolClonesThePrefabAndReusesWhatIsStored()
         {
@@ -64,7 +61,7 @@ namespace Game.Tests
         public void KeyStateObserverReportsPressAndReleaseOfItsKey()
         {
             var observer = new GameObject("A").AddComponent<KeyStateObserver>();
-            Set(observer, "_keyCode", KeyCode.A);
+            Host.Build.Set(observer, "_keyCode", KeyCode.A);
             var states = new List<KeyStateObserver.KeyState>();
             System.Action<KeyCode, KeyStateObserver.KeyState> record = (code, state) => states.Add(state);
             KeyStateObserver.KeyStateChange += record;
