@@ -31,9 +31,11 @@ namespace Game.Tests
             var host = new HostProcess();
             StartTests.SaveProfile(host, ".0", "00-0");
 
-            var skipped = host.Run("wait 20; click Play; wait 3; down 1; wait 0.2; up 1; wait 6");
+            var skipped = host.Run("wait 20; click Play; wait 3; down 1; wait 0.2; up 1; wait 6; point -2.9 0.1; wait 1; " + Click
+                + "; wait 1; point -1.1 0.1; wait 1.5; " + Click + "; wait 5");
             Assert.Contains("Description: Tutorial.1 line 1.", skipped);
             Assert.DoesNotContain("Description: Tutorial.1 line 2.", skipped);
+            Assert.Contains("Score: 3", skipped.Substring(skipped.IndexOf("Description: Tutorial.1 line 1.")));
 
             var again = host.Run("wait 20; click Play; wait 20; click Tutorial Button; wait 4");
             var button = again.IndexOf("Tutorial Button Text: Tutorial");

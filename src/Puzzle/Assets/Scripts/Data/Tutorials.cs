@@ -561,10 +561,9 @@ namespace Puzzle.Scripts.Logic
             if (string.IsNullOrEmpty(diaId) || !diaId.Contains("Tutorial"))
                 return;
 
-            _cleanUpAction();
-
             this.StopAllCoroutines();
             DialogueSystem.Instance.Cancel();
+            _cleanUpAction();
             TutorialCanceled();
         }
 
