@@ -200,6 +200,7 @@ namespace Puzzle.Scripts.Logic
 			else
 			{
 				Destroy(gameObject);
+				return;
 			}
 
 			if (_versionText != null)

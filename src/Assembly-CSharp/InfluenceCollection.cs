@@ -291,9 +291,10 @@ namespace Puzzle.Scripts.Logic
 		/// <remarks>All transition origins are considered, the last identifier is de navigation key for list extension.</remarks>
 		void Awake()
 		{
-			if (_influenceCollection != null)
+			if (_influenceCollection != null && _influenceCollection != this)
 			{
 				Destroy(gameObject);
+				return;
 			}
 
 			_influenceCollection = this;
@@ -316,7 +317,8 @@ namespace Puzzle.Scripts.Logic
 
 		void OnDestroy()
 		{
-			_influenceCollection = null;
+			if (_influenceCollection == this)
+				_influenceCollection = null;
 		}
 
 		void OnDrawGizmos()

@@ -36,6 +36,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LeavingALevelRightAfterADelayedWaveWasStartedLeavesNoPendingWaveForTheNextLevel()
+        {
+            Level("01-1");
+            PulseWaveManager.Instance.StartNewWaveBy(Tile(0), true);
+            Level("01-2");
+            Assert.Empty(OutcomeChanchingEvents.Active);
+        }
+
+        [Fact]
         public void AUniversalTileTakesThePreviousColourAndGivesItBack()
         {
             Level("1A0-0");

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -57,6 +58,7 @@ namespace Game.Tests
         public void EnabledAnalyticsRecordALevelsEventsAndUploadThemAndTheRatings()
         {
             GameAnalytics.Enabled = true;
+            var culture = CultureInfo.CurrentCulture;
             try
             {
                 var level = Level("01-1");
@@ -75,6 +77,8 @@ namespace Game.Tests
                 {
                     HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + service.Port);
                     GameAnalytics.CheckForUploads();
+                    CultureInfo.CurrentCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+                    CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator = ",";
                     GameAnalytics.UploadUserRating("01-2", 0.25f, 0.5f, 1f, System.DateTime.Now);
                     for (var i = 0; i < 100 && (service.Received.Count < 2 || Directory.GetFiles(folder).Length > 0); i++)
                     {
@@ -89,6 +93,7 @@ namespace Game.Tests
             finally
             {
                 GameAnalytics.Enabled = false;
+                CultureInfo.CurrentCulture = culture;
                 HttpClient.DefaultProxy = new WebProxy();
             }
         }

@@ -28,6 +28,10 @@ namespace Game.Tests
         [Fact]
         public void ASkippedTutorialIsNotPlayedAgainAndTheTutorialButtonRepeatsIt()
         {
+            var first = new HostProcess().Run("wait 20; click Play; wait 30; down 1; wait 0.2; up 1; wait 3; point -1.9 0.1; wait 1; " + Click
+                + "; wait 1; point -0.1 0.1; wait 1.5; point 1.9 0.1; wait 1.5; " + Click + "; wait 8");
+            Assert.Contains("Score: 3", first.Substring(first.IndexOf("Description: Move onto the first tile.")));
+
             var host = new HostProcess();
             StartTests.SaveProfile(host, ".0", "00-0");
 

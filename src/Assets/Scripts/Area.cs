@@ -22,7 +22,7 @@ namespace Puzzle.Scripts.Visual
         
         private void Awake()
         {
-            if (_area != null)
+            if (_area != null && _area != this)
             {
                 Destroy(gameObject);
                 return;

@@ -247,7 +247,7 @@ namespace Assets.Puzzle.Scripts.Visual
             {
                 _credits = this;
             }
-            else
+            else if (_credits != this)
             {
                 Destroy(gameObject);
             }

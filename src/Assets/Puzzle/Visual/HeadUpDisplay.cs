@@ -38,6 +38,9 @@ namespace Puzzle.Scripts.Visual
 
         private Coroutine _showTurnDisplayCoroutine;
         private bool _isPlaying;
+        private System.Action<KeyCode, Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyState> _onKeyStateChange;
+        private System.Action _onReadyToPlay;
+        private System.Action _onDoneWithPlaying;
 
         public void UpdateMoves(int current, int max)
         {
@@ -56,10 +59,10 @@ namespace Puzzle.Scripts.Visual
 
         void Awake()
         {
-            if (_done || _instance != null)
+            if (_done || _instance != null && _instance != this)
             {
                 Destroy(gameObject);
-
+                return;
             }
             else
             {
@@ -74,7 +77,7 @@ namespace Puzzle.Scripts.Visual
             _levelSelectionButton.onClick.AddListener(BackToTheMap);
             _levelSelectionButton.gameObject.SetActive(GameState.DebugMode == GameDebugMode.None);
 
-            Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyStateChange += (code, state) =>
+            Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyStateChange += _onKeyStateChange = (code, state) =>
             {
                 if (_levelSelectionButton.gameObject.activeInHierarchy && _levelSelectionButton.enabled && code == KeyCode.Escape && state == Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyState.BeginPress)
                 {
@@ -117,7 +120,7 @@ namespace Puzzle.Scripts.Visual
                 StartCoroutine(ActivateLeftPanel());
             };
 
-            LevelManager.Instance.ReadyToPlay += () =>
+            LevelManager.Instance.ReadyToPlay += _onReadyToPlay = () =>
             {
                 _isPlaying = true;
                 _hintButton.gameObject.SetActive(LevelManager.Instance.CurrentLevel.PossibleStart != null);
@@ -128,7 +131,7 @@ namespace Puzzle.Scripts.Visual
                 }
             };
 
-            LevelManager.Instance.DoneWithPlaying += () =>
+            LevelManager.Instance.DoneWithPlaying += _onDoneWithPlaying = () =>
             {
                 _isPlaying = false;
                 _leftPanel.SetActive(false);
@@ -192,7 +195,11 @@ namespace Puzzle.Scripts.Visual
 
         void OnDestroy()
         {
-            _instance = null;
+            if (_instance == this)
+                _instance = null;
+            Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyStateChange -= _onKeyStateChange;
+            LevelManager.Instance.ReadyToPlay -= _onReadyToPlay;
+            LevelManager.Instance.DoneWithPlaying -= _onDoneWithPlaying;
         }
 
         void OnDisable()

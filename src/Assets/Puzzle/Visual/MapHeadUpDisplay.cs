@@ -33,11 +33,14 @@ namespace Puzzle.Scripts.Visual
         [SerializeField] private Text _numberOfSoulsText;
         #endregion
 
+        private System.Action<KeyCode, Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyState> _onKeyStateChange;
+
         void Awake()
         {
-            if (_done || _instance != null)
+            if (_done || _instance != null && _instance != this)
             {
                 Destroy(gameObject);
+                return;
             }
             else
             {
@@ -53,7 +56,7 @@ namespace Puzzle.Scripts.Visual
                 GlobalControl.Instance.SwitchToStartScreen();
             });
 
-            Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyStateChange += (code, state) =>
+            Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyStateChange += _onKeyStateChange = (code, state) =>
             {
                 if (_leaveTheMapButton.gameObject.activeInHierarchy && _leaveTheMapButton.enabled && code == KeyCode.Escape && state == Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyState.BeginPress)
                 {
@@ -89,7 +92,9 @@ namespace Puzzle.Scripts.Visual
 
         void OnDestroy()
         {
-            _instance = null;
+            if (_instance == this)
+                _instance = null;
+            Assets.Puzzle.Scripts.Utility.KeyStateObserver.KeyStateChange -= _onKeyStateChange;
         }
 
         void OnEnable()

@@ -62,6 +62,7 @@ namespace Assets.Puzzle.Scripts.Logic {
 
         public void Clear() {
             StopAllCoroutines();
+            OutcomeChanchingEvents.Active.RemoveWhere(outcomeChanchingEvent => outcomeChanchingEvent is PendingWave);
             
             foreach (var wave in _waves) {
                 wave.CleanUp();

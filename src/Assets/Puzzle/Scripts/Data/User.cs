@@ -206,7 +206,7 @@ namespace Puzzle.Scripts.Data
             return false;
         }
 
-        public void SetFloat(string key, int value)
+        public void SetFloat(string key, float value)
         {
             _floats[key] = value;
         }

@@ -116,7 +116,7 @@ namespace Assets.Puzzle.Scripts.Menue
             {
                 _languageSelection = this;
             }
-            else
+            else if (_languageSelection != this)
             {
                 Destroy(gameObject);
             }

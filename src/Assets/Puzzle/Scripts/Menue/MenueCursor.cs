@@ -10,6 +10,7 @@ namespace Puzzle.Scripts.Menue
         private RectTransform _rtCanvas;
         private RectTransform _rectTransform;
         private Image _image;
+        private System.Action<CursorStateValue, CursorStateValue> _onCursorStateChanged;
 
         private void Awake()
         {
@@ -18,7 +19,7 @@ namespace Puzzle.Scripts.Menue
             _rectTransform = GetComponent<RectTransform>();
             _image = GetComponent<Image>();
 
-            CursorState.Changed += (newState, oldState) =>
+            CursorState.Changed += _onCursorStateChanged = (newState, oldState) =>
             {
                 var active = newState == CursorStateValue.MenueMode;
                 gameObject.SetActive(active);
@@ -39,6 +40,11 @@ namespace Puzzle.Scripts.Menue
 
             if (!_image.enabled)
                     _image.enabled = true;
+        }
+
+        private void OnDestroy()
+        {
+            CursorState.Changed -= _onCursorStateChanged;
         }
     }
 }

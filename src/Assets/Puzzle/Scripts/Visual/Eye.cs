@@ -44,7 +44,7 @@ namespace Puzzle.Scripts.Visual
 
         private void Awake()
         {
-            if (_eye != null)
+            if (_eye != null && _eye != this)
             {
                 Destroy(this.gameObject);
                 return;

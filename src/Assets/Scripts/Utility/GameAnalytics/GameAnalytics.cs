@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -68,7 +69,7 @@ namespace Assets.Puzzle.Scripts.Utility.GameAnalytics
             if (!Enabled)
                 return;
 
-            MonoBehaviour.StartCoroutine(Send("rating.php?l=" + Uri.EscapeDataString(levelId) + "&d=" + difficulty + "&f=" + feel + "&j=" + joy + "&t=" + time.ToString("o"), null));
+            MonoBehaviour.StartCoroutine(Send("rating.php?l=" + Uri.EscapeDataString(levelId) + "&d=" + difficulty.ToString(CultureInfo.InvariantCulture) + "&f=" + feel.ToString(CultureInfo.InvariantCulture) + "&j=" + joy.ToString(CultureInfo.InvariantCulture) + "&t=" + time.ToString("o"), null));
         }
 
         private static void Record(string type, object data)

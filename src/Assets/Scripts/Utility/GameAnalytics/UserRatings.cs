@@ -38,6 +38,11 @@ namespace Assets.Puzzle.Scripts.Utility.GameAnalytics
             Level.LevelFinishedWith += LevelOnLevelFinishedWith;
         }
 
+        private void OnDestroy()
+        {
+            Level.LevelFinishedWith -= LevelOnLevelFinishedWith;
+        }
+
         private IEnumerator LoadNextLevel()
         {
             _hud.gameObject.SetActive(true);

@@ -7,7 +7,7 @@ namespace Puzzle.Scripts.Utility.Pool
     public class PoolManager : MonoBehaviour
     {
         private static PoolManager _poolManager;
-        private static bool _initialized;
+        private bool _initialized;
         private static bool _appIsQuiting;
 
         [SerializeField]
@@ -104,7 +104,7 @@ namespace Puzzle.Scripts.Utility.Pool
         {
             if (_poolManager == null)
                 _poolManager = Init();
-            else
+            else if (_poolManager != this)
                 Destroy(gameObject);
         }
 

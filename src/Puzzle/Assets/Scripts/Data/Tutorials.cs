@@ -1417,6 +1417,8 @@ namespace Puzzle.Scripts.Logic
         private void Tutorial_0_0()
         {
             IsPlaying = true;
+            Action<PuzzleTile> onSelected = null, onIncludedToLinearChain = null;
+            Action onBeginClosing = null;
 
             Action<IDialogueEntity> onNpcShow = entity =>
             {
@@ -1470,7 +1472,7 @@ namespace Puzzle.Scripts.Logic
                     }
 
                     var selected = false;
-                    Action<PuzzleTile> onSelected = null;
+                    onSelected = null;
                     onSelected = tile =>
                     {
                         selected = (tile != null) && (tile.Id == 0);
@@ -1490,14 +1492,14 @@ namespace Puzzle.Scripts.Logic
                 else if (entity.Id == "tut_0.04")
                 {
                     // Get cursor and click / touch
-                    Action<PuzzleTile> onSelected = tile =>
+                    onSelected = tile =>
                     {
                         UserInput.PrimaryButtonEnabled = (tile != null) && (tile.Id == 0);
                     };
                     Cursor.Instance.SelectedPuzleTileChanged += onSelected;
 
                     var included = false;
-                    Action<PuzzleTile> onIncludedToLinearChain = null;
+                    onIncludedToLinearChain = null;
                     onIncludedToLinearChain = tile =>
                     {
                         included = tile.Id == 0;
@@ -1539,7 +1541,7 @@ namespace Puzzle.Scripts.Logic
                 {
                     var closing = false;
 
-                    Action onBeginClosing = null;
+                    onBeginClosing = null;
                     onBeginClosing = () =>
                     {
                         UserInput.Enabled = false;
@@ -1570,6 +1572,9 @@ namespace Puzzle.Scripts.Logic
             {
                 DefaultCleanUp();
 
+                Cursor.Instance.SelectedPuzleTileChanged -= onSelected;
+                LinearChain.Instance.IncludedToLinearChain -= onIncludedToLinearChain;
+                LinearChain.Instance.BeginClosing -= onBeginClosing;
                 DialogueSystem.Instance.NpcTextShow -= onNpcShow;
                 DialogueSystem.Instance.NpcTextHide -= onNpcHide;
                 DialogueSystem.Instance.DialogEnd -= onEnd;
