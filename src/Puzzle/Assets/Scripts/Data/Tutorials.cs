@@ -1472,7 +1472,6 @@ namespace Puzzle.Scripts.Logic
                     }
 
                     var selected = false;
-                    onSelected = null;
                     onSelected = tile =>
                     {
                         selected = (tile != null) && (tile.Id == 0);
@@ -1499,7 +1498,6 @@ namespace Puzzle.Scripts.Logic
                     Cursor.Instance.SelectedPuzleTileChanged += onSelected;
 
                     var included = false;
-                    onIncludedToLinearChain = null;
                     onIncludedToLinearChain = tile =>
                     {
                         included = tile.Id == 0;
@@ -1541,7 +1539,6 @@ namespace Puzzle.Scripts.Logic
                 {
                     var closing = false;
 
-                    onBeginClosing = null;
                     onBeginClosing = () =>
                     {
                         UserInput.Enabled = false;
