@@ -37,7 +37,7 @@ namespace Puzzle.Scripts.Visual
             var points = new Vector3[_pointsNumber];
             for (var i = 0; i < points.Length - 1; ++i)
             {
-                var t = (float) i / (float) (points.Length - 1);
+                var t = (float) i / (points.Length - 1);
                 points[i] = _spline.Interpolate(Remap(t, 0, 1, _start, _end));
             }
             points[points.Length - 1] = _spline.Interpolate(_end);

@@ -54,7 +54,7 @@ namespace Puzzle.Scripts.Menues
             {
                 string levelName = _levelCollection.Levels[i];
 
-                GameObject button = (GameObject)Instantiate(_levelButtonPrefab);
+                GameObject button = Instantiate(_levelButtonPrefab);
 
                 button.transform.SetParent(_buttonsContainer.transform);
 

@@ -94,7 +94,7 @@ namespace Puzzle.Scripts.Visual
                         selectedCounter++;
                     }
                 }
-                float vision = 1f - (float)selectedCounter / (float)_puzzleTilesNumber;
+                float vision = 1f - (float)selectedCounter / _puzzleTilesNumber;
                 _eyeSprite.color = new Color(1f, 1f, 1f, vision);
                 _eyeLightSprite.color = new Color(0.18f, 0.18f, 0.18f, vision);
             }

@@ -466,7 +466,7 @@ namespace Puzzle.Scripts.Visual.Models
 
             yield return new WaitForSeconds(0.1f);
 
-            _fractionImage.fillAmount = Mathf.Clamp01((float)(i + 1) / (float)_fraction.Denominator);
+            _fractionImage.fillAmount = Mathf.Clamp01((float)(i + 1) / _fraction.Denominator);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace Puzzle.Scripts.Visual.Models
         {
             var fraction = LinearChain.Instance.Fraction;
             _numberOfChnagesText.text = LinearChain.Instance.Fraction.Integer.ToString();
-            _fractionImage.fillAmount = Mathf.Clamp01((float)fraction.Mod / (float)fraction.Denominator);
+            _fractionImage.fillAmount = Mathf.Clamp01((float)fraction.Mod / fraction.Denominator);
             _fraction = fraction;
         }
 
