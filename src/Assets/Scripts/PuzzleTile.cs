@@ -115,7 +115,7 @@ namespace Puzzle.Scripts.Logic
                 PulseWaveManager.Instance.StartNewWaveBy(this, true);
 
             PuzzleTileSwitchParameter endParameter = new PuzzleTileSwitchParameter(SwitchEventType.End, currentColor,
-                tileColor);
+                _puzzleTileColor);
             EndSwitch(endParameter);
 
             if (endParameter.Terminate)

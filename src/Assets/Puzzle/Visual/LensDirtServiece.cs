@@ -74,6 +74,8 @@ namespace Puzzle.Scripts.Visual
 
         void OnDestroy()
         {
+            Level.LevelLoaded -= LevelOnLevelLoaded;
+            Level.LevelDestroy -= LevelOnLevelDestroy;
             Clear();
         }
 

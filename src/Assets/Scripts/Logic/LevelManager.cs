@@ -298,7 +298,7 @@ namespace Puzzle.Scripts.Logic
 
             Assets.Puzzle.Scripts.Logic.PuzzleTilesContainer.Instance.Clear();
 
-            SceneManager.UnloadSceneAsync(_currentLevelId);
+            yield return SceneManager.UnloadSceneAsync(_currentLevelId);
 
             if (deleteCurentId)
             {

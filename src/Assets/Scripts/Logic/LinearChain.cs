@@ -163,12 +163,13 @@ namespace Puzzle.Scripts.Logic
 
       private void Awake()
       {
-         if (_chain != null)
+         if (_linearChain != null && _linearChain != this)
          {
             Destroy(gameObject);
             return;
          }
 
+         _linearChain = this;
          _chain = new List<PuzzleTile>();
          _fraction = new Fraction(6);
          DontDestroyOnLoad(gameObject);

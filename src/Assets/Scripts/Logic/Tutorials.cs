@@ -269,7 +269,7 @@ namespace Puzzle.Scripts.Logic
 
             _tutorials = this;
 
-            Level.LevelFailedWith += tile => { _levelClearButFailed = PuzzleTilesContainer.Instance.NumberOfActivePuzzleTiles == 0; };
+            Level.LevelFailedWith += OnLevelFailedWith;
 
             LevelManager.Instance.ReadyToPlay += OnReadyToPlay;
             LevelManager.Instance.FinishedGroupSwitchingToMap += OnFinishedGroupSwitchingToMap;
@@ -310,6 +310,8 @@ namespace Puzzle.Scripts.Logic
                 DialogueSystem.Instance.ReplaceKeyWithText -= OnReplaceKeyWithText;
                 LinearChain.Instance.IncludedToLinearChain -= OnIncludedToLinearChain;
                 LevelManager.Instance.ReadyToPlay -= OnReadyToPlay;
+                LevelManager.Instance.FinishedGroupSwitchingToMap -= OnFinishedGroupSwitchingToMap;
+                Level.LevelFailedWith -= OnLevelFailedWith;
                 _tutorials = null;
             }
         }
@@ -317,6 +319,11 @@ namespace Puzzle.Scripts.Logic
         private void OnApplicationQuit()
         {
             _doneWithPlaying = true;
+        }
+
+        private void OnLevelFailedWith(PuzzleTile tile)
+        {
+            _levelClearButFailed = PuzzleTilesContainer.Instance.NumberOfActivePuzzleTiles == 0;
         }
 
         private void OnAfterMapShow()

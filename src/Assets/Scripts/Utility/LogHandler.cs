@@ -36,7 +36,7 @@ namespace Assets.Puzzle.Scripts.Utility
 
         private void Init()
         {
-            _fileStream = new FileStream(StaticData.LogsFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            _fileStream = new FileStream(StaticData.LogsFilePath, FileMode.Append, FileAccess.Write);
             _streamWriter = new StreamWriter(_fileStream);
             _initialized = true;
         }

@@ -27,8 +27,8 @@ namespace Puzzle.Scripts.Menue
             _hPos = horizontalNormalizedPosition + XSpeed * SpeedMultiplier;
             _vPos = verticalNormalizedPosition + YSpeed * SpeedMultiplier;
 
-            XSpeed = Input.GetAxis("Horizontal");
-            YSpeed = Input.GetAxis("Vertical");
+            XSpeed += Input.GetAxis("Horizontal") * SpeedMultiplier;
+            YSpeed += Input.GetAxis("Vertical") * SpeedMultiplier;
 
             XSpeed = Mathf.Lerp(XSpeed, 0, SpeedMultiplier);
             YSpeed = Mathf.Lerp(YSpeed, 0, SpeedMultiplier);

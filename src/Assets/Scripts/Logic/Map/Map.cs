@@ -186,6 +186,10 @@ namespace Puzzle.Scripts.Logic.Map
                foreach (var levelGroupBId in levelGroupA.RequiredGroups)
                {
                   var levelGroupB = overview.Groups.Find(group => group.Id == levelGroupBId);
+                  if (levelGroupB == null)
+                  {
+                     continue;
+                  }
                   var link = overview.Links.Find(l => ((l.GroupIdA == levelGroupA.Id) && (l.GroupIdB == levelGroupBId)));
                   if (link == null)
                   {
@@ -469,7 +473,7 @@ namespace Puzzle.Scripts.Logic.Map
          var i = 0f;
          foreach (var levelSpotButton in _activeLevelSpotButtons)
          {
-            levelSpotButton.Show(_visible ? i / _activeLevelSpotButtons.Count : 0f);
+            levelSpotButton.Show(_visible ? i++ / _activeLevelSpotButtons.Count : 0f);
          }
 
          AfterMapShow();

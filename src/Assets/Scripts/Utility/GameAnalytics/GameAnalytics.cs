@@ -50,6 +50,7 @@ namespace Assets.Puzzle.Scripts.Utility.GameAnalytics
             if (!Enabled)
                 return;
 
+            _recordsFile = null;
             foreach (var file in Directory.GetFiles(RecordsFolder, "*.records"))
                 MonoBehaviour.StartCoroutine(Send("analytics.php?d=" + Uri.EscapeDataString(File.ReadAllText(file)), () => File.Delete(file)));
         }

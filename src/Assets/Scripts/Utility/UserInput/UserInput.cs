@@ -256,8 +256,9 @@ namespace Puzzle.Scripts.Utility.UserInput
 				if (Input.mousePosition != _mousePosition)
 				{
 					_mouseIsMoving = true;
+					_mousePosition = Input.mousePosition;
 				}
-				else if (PointingPosition == result)
+				else if (!PrimaryDirectionEnabled || PointingPosition == result)
 				{
 					_mouseIsMoving = false;
 				}
@@ -271,7 +272,6 @@ namespace Puzzle.Scripts.Utility.UserInput
 				{
 					var delta = Input.mousePosition - _camera.WorldToScreenPoint(origin.Position);
 					directions.Primary = delta * 0.03f;
-					_mousePosition = Input.mousePosition;
 				}
 
 				if (SecondaryDirectionEnabled && buttons.Secondary == ButtonState.Pressed)

@@ -19,6 +19,11 @@ namespace Assets.Puzzle.Scripts.Data.Text
 			StringTable.LanguageChanged += OnLanguageChanged;
         }
 
+		private void OnDestroy()
+		{
+			StringTable.LanguageChanged -= OnLanguageChanged;
+		}
+
 		private void OnLanguageChanged()
 		{
 			if(_text == null) { return; }

@@ -271,6 +271,8 @@ namespace Puzzle.Scripts.Visual.Models
             {
                 return;
             }
+            Level.LevelFinishedWith -= LevelOnLevelFinishedWith;
+            Level.LevelFailedWith -= LevelOnLevelFailedWith;
             Assets.Puzzle.Scripts.Logic.PulseWaveManager.Instance.WaveFinishedBy -= OnWaveFinishedBy;
             LinearChain.Instance.Closed -= Closed;
             LinearChain.Instance.Cancelled -= Cancelled;
